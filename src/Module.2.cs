@@ -1,0 +1,257 @@
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Security.Principal;
+
+internal partial class Module {
+    /// <summary>
+    /// SuppressUnmanagedCodeSecurity skips the runtime's unmanaged-code permission stack walk for
+    /// these imports.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int ImpersonateLoggedOnUser(void* token);
+
+    /// <summary>
+    /// The A form takes null-terminated narrow strings. On success it writes a handle to *token,
+    /// which needs CloseHandle when done.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int LogonUserA(sbyte* userName, sbyte* domain, sbyte* password, uint logonType, uint logonProvider, void** token);
+
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int memcmp(void* first, void* second, uint count);
+
+    /// <summary>
+    /// Pair each AcquireLockit with a ReleaseLockit on the same lockit.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void ReleaseLockit(std._Lockit* lockit);
+
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SpecialName, SuppressUnmanagedCodeSecurity]
+    public static extern unsafe std._Lockit* AcquireLockit(std._Lockit* lockit, int kind);
+
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int strcmp(sbyte* first, sbyte* second);
+
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int CloseHandle(void* handle);
+
+    /// <summary>
+    /// Returns the length copied, or, when size is too small, the size needed including the
+    /// terminator. A return of 0 means the variable is unset or the call failed.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe uint GetEnvironmentVariableA(sbyte* name, sbyte* buffer, uint size);
+
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int TerminateThread(void* thread, uint exitCode);
+
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void* memmove(void* destination, void* source, uint count);
+
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void delete(void* block);
+
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void* @new(uint size);
+
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void ThrowLengthError(std._String_base* stringBase);
+
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void __CxxUnregisterExceptionObject(void* storage, int state);
+
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void _CxxThrowException(void* exceptionObject, _s__ThrowInfo* throwInfo);
+
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int __CxxRegisterExceptionObject(void* exceptionPointers, void* storage);
+
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int __CxxQueryExceptionSize();
+
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int __CxxDetectRethrow(void* exceptionPointers);
+
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int __CxxExceptionFilter(void* exceptionPointers, void* type, int adjectives, void* buffer);
+
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void ThrowRangeError(std._String_base* stringBase);
+
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern uint _mainCRTStartup();
+
+
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe uint strlen(sbyte* str);
+
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int RevertToSelf();
+
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int stricmp(sbyte* first, sbyte* second);
+
+    /// <summary>
+    /// Returns seconds since the epoch and also stores them in *timer when timer is not null.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int time(int* timer);
+
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe sbyte* strcat(sbyte* destination, sbyte* source);
+
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int atoi(sbyte* str);
+
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int rand();
+
+    /// <summary>
+    /// The same seed gives the same rand sequence.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern void srand(uint seed);
+
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern void Sleep(uint milliseconds);
+
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe sbyte* strchr(sbyte* str, int ch);
+
+    [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe sbyte* strstr(sbyte* str, sbyte* search);
+
+    public static unsafe void AssignChar(sbyte* _Left, sbyte* _Right) {
+        *_Left = *_Right;
+    }
+
+    /// <summary>
+    /// Overlapping ranges are allowed because the copy goes through memmove.
+    /// </summary>
+    public static unsafe sbyte* MoveChars(sbyte* _First1, sbyte* _First2, uint _Count) {
+        return (sbyte*)memmove(_First1, _First2, _Count);
+    }
+
+    /// <summary>
+    /// Returns x unchanged, and nothing is read from other.
+    /// </summary>
+    [SpecialName]
+    public static unsafe std.bz* CopyAllocator(std.bz* x, std.bz* other) {
+        return x;
+    }
+
+    /// <summary>
+    /// Moves the first 4 bytes and zeroes the source, so afterwards only x holds that value.
+    /// </summary>
+    [SpecialName]
+    public static unsafe std._Timevec* MoveTimevec(std._Timevec* x, std._Timevec* _Right) {
+        *(int*)x = *(int*)_Right;
+        *(int*)_Right = 0;
+        return x;
+    }
+
+    /// <summary>
+    /// Same transfer as MoveTimevec.
+    /// </summary>
+    public static unsafe std._Timevec* AssignTimevec(std._Timevec* x, std._Timevec* _Right) {
+        *(int*)x = *(int*)_Right;
+        *(int*)_Right = 0;
+        return x;
+    }
+
+    /// <summary>
+    /// Unlike MoveTimevec, the source keeps its value, so x and _Right hold the same value
+    /// afterwards.
+    /// </summary>
+    [SpecialName]
+    public static unsafe std.locale* CopyLocale(std.locale* x, std.locale* _Right) {
+        int implementation = *(int*)_Right;
+        *(int*)x = implementation;
+        oj(implementation);
+        return x;
+    }
+
+    /// <summary>
+    /// x is first set to the empty inline form, with 15 at offset 24, size 0 and a zero byte at
+    /// offset 4. StringCStr reads that form as an empty string, and it is in place before the oo
+    /// call.
+    /// </summary>
+    [SpecialName]
+    public static unsafe std.ca* CopyString(std.ca* x, std.ca* _Right) {
+        *(int*)((byte*)x + 24) = 15;
+        *(int*)((byte*)x + 20) = 0;
+        *((sbyte*)x + 4) = 0;
+        oo(x, _Right, 0u, uint.MaxValue);
+        return x;
+    }
+
+    /// <summary>
+    /// Reads the size from offset 20, the field CopyString zeroes.
+    /// </summary>
+    public static unsafe uint StringSize(std.ca* x) {
+        return (uint)(*(int*)((byte*)x + 20));
+    }
+
+    /// <summary>
+    /// The word at offset 24 selects storage. At 16 or more, offset 4 holds a pointer to the
+    /// characters; below 16, the characters sit inline from offset 4. The pointer is read as a
+    /// 4-byte int, so this layout needs a 32-bit process.
+    /// </summary>
+    public static unsafe sbyte* StringCStr(std.ca* x) {
+        sbyte* buffer;
+        if (16u <= (uint)(*(int*)((byte*)x + 24))) {
+            buffer = (sbyte*)(*(int*)((byte*)x + 4));
+        } else {
+            buffer = (sbyte*)x + 4;
+        }
+        return buffer;
+    }
+
+    [SpecialName]
+    public static unsafe std.co* ConstructStringVal(std.co* x, std.ci* _Al) {
+        return x;
+    }
+
+    [SpecialName]
+    public static unsafe std.ci* CopyCharAllocator(std.ci* x, std.ci* other) {
+        return x;
+    }
+
+    /// <summary>
+    /// Same storage selection as StringCStr.
+    /// </summary>
+    public static unsafe sbyte* StringPtr(std.ca* x) {
+        sbyte* buffer;
+        if (16u <= (uint)(*(int*)((byte*)x + 24))) {
+            buffer = (sbyte*)(*(int*)((byte*)x + 4));
+        } else {
+            buffer = (sbyte*)x + 4;
+        }
+        return buffer;
+    }
+
+    public static unsafe void DeallocateChars(std.ci* x, sbyte* _Ptr, uint count) {
+        delete(_Ptr);
+    }
+
+    public static unsafe uint StringMaxSize(std.ca* x) {
+        return 4294967294u;
+    }
+
+    public static unsafe sbyte* AllocateChars(std.ci* x, uint _Count) {
+        return (sbyte*)@new(_Count);
+    }
+
+    public static unsafe uint AllocatorMaxSize(std.ci* x) {
+        return uint.MaxValue;
+    }
+
+    /// <summary>
+    /// hint is not used.
+    /// </summary>
+    public static unsafe sbyte* AllocateBytes(uint _Count, sbyte* hint) {
+        return (sbyte*)@new(_Count);
+    }
+}
