@@ -3,6 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Security.Principal;
+using System.Threading;
 
 internal partial class Module {
     /// <summary>
@@ -47,12 +48,15 @@ internal partial class Module {
     [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int TerminateThread(void* thread, uint exitCode);
 
+    [DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* memmove(void* destination, void* source, uint count);
 
+    [DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "free")]
     [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void delete(void* block);
 
+    [DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "malloc")]
     [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* @new(uint size);
 
@@ -87,6 +91,7 @@ internal partial class Module {
     [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe uint strlen(sbyte* str);
 
+    [DllImport("advapi32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int RevertToSelf();
 
@@ -167,10 +172,17 @@ internal partial class Module {
     /// </summary>
     [SpecialName]
     public static unsafe std.locale* CopyLocale(std.locale* x, std.locale* _Right) {
-        int implementation = *(int*)_Right;
-        *(int*)x = implementation;
+        void* implementation = *(void**)_Right;
+        *(void**)x = implementation;
         oj(implementation);
         return x;
+    }
+
+    /// <summary>
+    /// Adds one reference to the locale implementation, whose count is the word at its offset 4.
+    /// </summary>
+    public static unsafe void oj(void* implementation) {
+        Interlocked.Increment(ref *(int*)((byte*)implementation + 4));
     }
 
     /// <summary>
@@ -188,6 +200,31 @@ internal partial class Module {
     }
 
     /// <summary>
+    /// Assigns to x the characters of _Right from offset on, count of them or as many as _Right
+    /// holds past offset. Storage that is too small is replaced by size + 1 characters from
+    /// AllocateChars.
+    /// </summary>
+    public static unsafe void oo(std.ca* x, std.ca* _Right, uint offset, uint count) {
+        uint size = StringSize(_Right) - offset;
+        if (count < size) {
+            size = count;
+        }
+        uint reserve = (uint)(*(int*)((byte*)x + 24));
+        if (reserve < size) {
+            sbyte* buffer = AllocateChars((std.ci*)x, size + 1);
+            if (16u <= reserve) {
+                DeallocateChars((std.ci*)x, StringPtr(x), reserve + 1);
+            }
+            *(sbyte**)((byte*)x + 4) = buffer;
+            *(int*)((byte*)x + 24) = (int)size;
+        }
+        MoveChars(StringPtr(x), StringCStr(_Right) + offset, size);
+        *(int*)((byte*)x + 20) = (int)size;
+        sbyte end = 0;
+        AssignChar(StringPtr(x) + size, &end);
+    }
+
+    /// <summary>
     /// Reads the size from offset 20, the field CopyString zeroes.
     /// </summary>
     public static unsafe uint StringSize(std.ca* x) {
@@ -196,13 +233,12 @@ internal partial class Module {
 
     /// <summary>
     /// The word at offset 24 selects storage. At 16 or more, offset 4 holds a pointer to the
-    /// characters; below 16, the characters sit inline from offset 4. The pointer is read as a
-    /// 4-byte int, so this layout needs a 32-bit process.
+    /// characters; below 16, the characters sit inline from offset 4.
     /// </summary>
     public static unsafe sbyte* StringCStr(std.ca* x) {
         sbyte* buffer;
         if (16u <= (uint)(*(int*)((byte*)x + 24))) {
-            buffer = (sbyte*)(*(int*)((byte*)x + 4));
+            buffer = *(sbyte**)((byte*)x + 4);
         } else {
             buffer = (sbyte*)x + 4;
         }
@@ -225,7 +261,7 @@ internal partial class Module {
     public static unsafe sbyte* StringPtr(std.ca* x) {
         sbyte* buffer;
         if (16u <= (uint)(*(int*)((byte*)x + 24))) {
-            buffer = (sbyte*)(*(int*)((byte*)x + 4));
+            buffer = *(sbyte**)((byte*)x + 4);
         } else {
             buffer = (sbyte*)x + 4;
         }
