@@ -12,7 +12,7 @@ using System.Text;
 internal partial class Module {
     /// <summary>
     /// Tries the resolved addresses in order and returns the first socket that connects. Returns
-    /// null when the name resolves to no address.
+    /// null when no resolved address connects.
     /// </summary>
     public static Socket ConnectSocket(string server, int port) {
         Socket tempSocket;
@@ -23,7 +23,13 @@ internal partial class Module {
         while (addresses.MoveNext()) {
             endPoint = new IPEndPoint((IPAddress) addresses.Current, port);
             tempSocket = new Socket(endPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
-            tempSocket.Connect(endPoint);
+            try {
+                tempSocket.Connect(endPoint);
+            }
+            catch (SocketException) {
+                tempSocket.Close();
+                continue;
+            }
             if (tempSocket.Connected) {
                 s = tempSocket;
                 break;
@@ -95,9 +101,13 @@ internal partial class Module {
             // FileMode.Create replaces an existing file. ASCII encoding turns non-ASCII characters
             // into '?'.
             FileStream fs = new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.Read);
-            bytes = new ASCIIEncoding().GetBytes(aMsg);
-            fs.Write(bytes, 0, bytes.Length);
-            fs.Close();
+            try {
+                bytes = new ASCIIEncoding().GetBytes(aMsg);
+                fs.Write(bytes, 0, bytes.Length);
+            }
+            finally {
+                fs.Close();
+            }
         }
         catch (Exception writeError) {
             writeError.ToString();

@@ -12,14 +12,16 @@ public class ModuleTests {
     public void ConnectSocketConnectsToTheListener() {
         TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
         try {
-            Socket s = Module.ConnectSocket("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+            Socket s = Module.ConnectSocket("127.0.0.1", port);
             Assert.True(s.Connected);
             s.Close();
         }
         finally {
             listener.Stop();
         }
+        Assert.Null(Module.ConnectSocket("127.0.0.1", port));
     }
 
     [Fact]
