@@ -174,28 +174,28 @@ internal partial class Module {
     public static unsafe std.locale* CopyLocale(std.locale* x, std.locale* _Right) {
         void* implementation = *(void**)_Right;
         *(void**)x = implementation;
-        oj(implementation);
+        AddLocaleReference(implementation);
         return x;
     }
 
     /// <summary>
     /// Adds one reference to the locale implementation, whose count is the word at its offset 4.
     /// </summary>
-    public static unsafe void oj(void* implementation) {
+    public static unsafe void AddLocaleReference(void* implementation) {
         Interlocked.Increment(ref *(int*)((byte*)implementation + 4));
     }
 
     /// <summary>
     /// x is first set to the empty inline form, with 15 at offset 24, size 0 and a zero byte at
-    /// offset 4. StringCStr reads that form as an empty string, and it is in place before the oo
-    /// call.
+    /// offset 4. StringCStr reads that form as an empty string, and it is in place before the
+    /// AssignString call.
     /// </summary>
     [SpecialName]
     public static unsafe std.ca* CopyString(std.ca* x, std.ca* _Right) {
         *(int*)((byte*)x + 24) = 15;
         *(int*)((byte*)x + 20) = 0;
         *((sbyte*)x + 4) = 0;
-        oo(x, _Right, 0u, uint.MaxValue);
+        AssignString(x, _Right, 0u, uint.MaxValue);
         return x;
     }
 
@@ -204,7 +204,7 @@ internal partial class Module {
     /// holds past offset. Storage that is too small is replaced by size + 1 characters from
     /// AllocateChars.
     /// </summary>
-    public static unsafe void oo(std.ca* x, std.ca* _Right, uint offset, uint count) {
+    public static unsafe void AssignString(std.ca* x, std.ca* _Right, uint offset, uint count) {
         uint size = StringSize(_Right) - offset;
         if (count < size) {
             size = count;
