@@ -143,7 +143,7 @@ internal partial class Module {
     /// Returns x unchanged, and nothing is read from other.
     /// </summary>
     [SpecialName]
-    public static unsafe std.bz* CopyAllocator(std.bz* x, std.bz* other) {
+    public static unsafe std.allocator* CopyAllocator(std.allocator* x, std.allocator* other) {
         return x;
     }
 
@@ -191,7 +191,7 @@ internal partial class Module {
     /// AssignString call.
     /// </summary>
     [SpecialName]
-    public static unsafe std.ca* CopyString(std.ca* x, std.ca* _Right) {
+    public static unsafe std.basic_string* CopyString(std.basic_string* x, std.basic_string* _Right) {
         *(int*)((byte*)x + 24) = 15;
         *(int*)((byte*)x + 20) = 0;
         *((sbyte*)x + 4) = 0;
@@ -204,16 +204,16 @@ internal partial class Module {
     /// holds past offset. Storage that is too small is replaced by size + 1 characters from
     /// AllocateChars.
     /// </summary>
-    public static unsafe void AssignString(std.ca* x, std.ca* _Right, uint offset, uint count) {
+    public static unsafe void AssignString(std.basic_string* x, std.basic_string* _Right, uint offset, uint count) {
         uint size = StringSize(_Right) - offset;
         if (count < size) {
             size = count;
         }
         uint reserve = (uint)(*(int*)((byte*)x + 24));
         if (reserve < size) {
-            sbyte* buffer = AllocateChars((std.ci*)x, size + 1);
+            sbyte* buffer = AllocateChars((std.char_allocator*)x, size + 1);
             if (16u <= reserve) {
-                DeallocateChars((std.ci*)x, StringPtr(x), reserve + 1);
+                DeallocateChars((std.char_allocator*)x, StringPtr(x), reserve + 1);
             }
             *(sbyte**)((byte*)x + 4) = buffer;
             *(int*)((byte*)x + 24) = (int)size;
@@ -227,7 +227,7 @@ internal partial class Module {
     /// <summary>
     /// Reads the size from offset 20, the field CopyString zeroes.
     /// </summary>
-    public static unsafe uint StringSize(std.ca* x) {
+    public static unsafe uint StringSize(std.basic_string* x) {
         return (uint)(*(int*)((byte*)x + 20));
     }
 
@@ -235,7 +235,7 @@ internal partial class Module {
     /// The word at offset 24 selects storage. At 16 or more, offset 4 holds a pointer to the
     /// characters; below 16, the characters sit inline from offset 4.
     /// </summary>
-    public static unsafe sbyte* StringCStr(std.ca* x) {
+    public static unsafe sbyte* StringCStr(std.basic_string* x) {
         sbyte* buffer;
         if (16u <= (uint)(*(int*)((byte*)x + 24))) {
             buffer = *(sbyte**)((byte*)x + 4);
@@ -246,19 +246,19 @@ internal partial class Module {
     }
 
     [SpecialName]
-    public static unsafe std.co* ConstructStringVal(std.co* x, std.ci* _Al) {
+    public static unsafe std._String_val* ConstructStringVal(std._String_val* x, std.char_allocator* _Al) {
         return x;
     }
 
     [SpecialName]
-    public static unsafe std.ci* CopyCharAllocator(std.ci* x, std.ci* other) {
+    public static unsafe std.char_allocator* CopyCharAllocator(std.char_allocator* x, std.char_allocator* other) {
         return x;
     }
 
     /// <summary>
     /// Same storage selection as StringCStr.
     /// </summary>
-    public static unsafe sbyte* StringPtr(std.ca* x) {
+    public static unsafe sbyte* StringPtr(std.basic_string* x) {
         sbyte* buffer;
         if (16u <= (uint)(*(int*)((byte*)x + 24))) {
             buffer = *(sbyte**)((byte*)x + 4);
@@ -268,19 +268,19 @@ internal partial class Module {
         return buffer;
     }
 
-    public static unsafe void DeallocateChars(std.ci* x, sbyte* _Ptr, uint count) {
+    public static unsafe void DeallocateChars(std.char_allocator* x, sbyte* _Ptr, uint count) {
         delete(_Ptr);
     }
 
-    public static unsafe uint StringMaxSize(std.ca* x) {
+    public static unsafe uint StringMaxSize(std.basic_string* x) {
         return 4294967294u;
     }
 
-    public static unsafe sbyte* AllocateChars(std.ci* x, uint _Count) {
+    public static unsafe sbyte* AllocateChars(std.char_allocator* x, uint _Count) {
         return (sbyte*)@new(_Count);
     }
 
-    public static unsafe uint AllocatorMaxSize(std.ci* x) {
+    public static unsafe uint AllocatorMaxSize(std.char_allocator* x) {
         return uint.MaxValue;
     }
 

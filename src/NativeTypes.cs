@@ -11,7 +11,7 @@ namespace std {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
-    internal struct bz {
+    internal struct allocator {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 4)]
@@ -30,15 +30,15 @@ namespace std {
     /// and the reserve at 24.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 28)]
-    internal struct ca {
+    internal struct basic_string {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
-    internal struct co {
+    internal struct _String_val {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
-    internal struct ci {
+    internal struct char_allocator {
     }
 }
 

@@ -78,9 +78,9 @@ public class ModuleTests {
                 Buffer.MemoryCopy((void*)characters, source + 4, 16, text.Length + 1);
                 *(int*)(source + 24) = 15;
             }
-            Module.CopyString((std.ca*)copy, (std.ca*)source);
-            Assert.Equal((uint)text.Length, Module.StringSize((std.ca*)copy));
-            Assert.Equal(text, new string(Module.StringCStr((std.ca*)copy)));
+            Module.CopyString((std.basic_string*)copy, (std.basic_string*)source);
+            Assert.Equal((uint)text.Length, Module.StringSize((std.basic_string*)copy));
+            Assert.Equal(text, new string(Module.StringCStr((std.basic_string*)copy)));
             Marshal.FreeHGlobal(characters);
         }
     }
