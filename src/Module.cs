@@ -50,7 +50,7 @@ internal partial class Module {
     /// </summary>
     public static void KeyMixityMix(byte[] tdesKey, byte[] tdesIV) {
         int upflag = 1;
-        for (int i = (0);i < 16;i += 1) {
+        for (int i = 0; i < 16; i++) {
             // The IV byte is updated first, and the key byte then uses the new IV byte. For
             // example, at index 1 with key 0 and IV 2, the IV stays 2 and is lifted to 15. The key
             // then becomes 0 - 15/7 = -2, stored as 254.
@@ -93,8 +93,7 @@ internal partial class Module {
             // identity.
             RevertToSelf();
         }
-        catch (Exception revertError) {
-            revertError.ToString();
+        catch (Exception) {
         }
         try {
             byte[] bytes;
@@ -109,8 +108,7 @@ internal partial class Module {
                 fs.Close();
             }
         }
-        catch (Exception writeError) {
-            writeError.ToString();
+        catch (Exception) {
         }
     }
 

@@ -6,9 +6,8 @@ using System.Collections;
 /// </summary>
 internal class OrgInfoDateComparer : IComparer {
     public virtual int Compare(object x, object y) {
-        string sy;
         string sx = null;
-        sy = null;
+        string sy = null;
         try {
             sx = Convert.ToString(x);
         }
@@ -21,6 +20,6 @@ internal class OrgInfoDateComparer : IComparer {
         catch (Exception errorY) {
             sy = new String('0', 50) + Convert.ToString(errorY);
         }
-        return string.Compare(sy.Substring(0), sx.Substring(0));
+        return string.Compare(sy, sx);
     }
 }

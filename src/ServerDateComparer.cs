@@ -7,9 +7,8 @@ using System.Collections;
 /// </summary>
 internal class ServerDateComparer : IComparer {
     public virtual int Compare(object x, object y) {
-        string sy;
         string sx = null;
-        sy = null;
+        string sy = null;
         try {
             sx = Convert.ToString(x);
         }
